@@ -1,0 +1,3 @@
+#include "standin.h"
+
+void tl_extras_close(int scanner) { (void)scanner; }
