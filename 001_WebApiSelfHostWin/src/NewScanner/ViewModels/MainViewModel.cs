@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Input;
@@ -7,9 +9,61 @@ using System.Windows.Forms.Integration;
 using System.Windows.Threading;
 
 using MelteVia.NET;
+using MelteVia.NET.Demo;
 
 namespace NewScanner.ViewModels
 {
+    /// <summary>
+    /// The scanner list side of the app: finds the attached LiveTouch scanner and keeps its view model.
+    /// </summary>
+    public class MainViewModel
+    {
+        public ScannerViewModel m_Scanner;
+
+        private bool m_Initialized;
+
+        public void GetScanner()
+        {
+            if (!m_Initialized)
+            {
+                MelteViaApi.Initialize();
+                m_Initialized = true;
+            }
+
+            foreach (var serial in MelteViaApi.GetScannerList())
+            {
+                ScannerInformation.ScannerName = MelteViaApi.GetScannerTypeName(MelteViaApi.GetScannerType(serial));
+                if (m_Scanner == null || m_Scanner.Serial != serial)
+                {
+                    m_Scanner = new ScannerViewModel(serial);
+                }
+                return;
+            }
+        }
+
+        public void OpenScanner()
+        {
+            if (m_Scanner.State == ScannerState.Closed)
+            {
+                m_Scanner.Open();
+            }
+        }
+
+        /// <summary>
+        /// The scan modes the open scanner can auto-scan, read while the sequence is enumerated.
+        /// </summary>
+        public IEnumerable<ScanMode> GetScannerOptions()
+        {
+            foreach (ScanMode mode in Enum.GetValues(typeof(ScanMode)))
+            {
+                if (m_Scanner.Scanner.GetScanModeCapabilities(mode).SupportsAutoScan)
+                {
+                    yield return mode;
+                }
+            }
+        }
+    }
+
     #region PageID
 
     public enum PageID
