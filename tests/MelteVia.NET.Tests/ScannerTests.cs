@@ -12,7 +12,7 @@ namespace MelteVia.NET.Tests {
 
 		const FingerPositions RightFour = FingerPositions.RIGHT_INDEX_FINGER | FingerPositions.RIGHT_MIDDLE_FINGER | FingerPositions.RIGHT_RING_FINGER | FingerPositions.RIGHT_LITTLE_FINGER;
 
-		static Scanner Open() {
+		internal static Scanner Open() {
 			MelteViaApi.Initialize();
 			return MelteViaApi.OpenScanner(MelteViaApi.GetScannerList().Single());
 		}

@@ -7,11 +7,6 @@ using Xunit;
 namespace MelteVia.NET.Tests {
 
 	public class ScreensDisplaysTests {
-		internal static Scanner Open() {
-			MelteViaApi.Initialize();
-			return MelteViaApi.OpenScanner(MelteViaApi.GetScannerList()[0]);
-		}
-
 		// A binary PGM of one gray value, written to a temp file.
 		internal static string Pgm(byte gray) {
 			var path = Path.GetTempFileName();
@@ -21,7 +16,7 @@ namespace MelteVia.NET.Tests {
 
 		[Fact]
 		public void StartAndEndScreensFinishTheirAnimations() {
-			using(var s = Open()) {
+			using(var s = ScannerTests.Open()) {
 				var start = new ManualResetEvent(false);
 				var end = new ManualResetEvent(false);
 				s.StartScreenAnimationFinished += (o, e) => { if(!e.Aborted) start.Set(); };
@@ -37,7 +32,7 @@ namespace MelteVia.NET.Tests {
 		[Fact]
 		public void DisplaysDeliverTheirColorAndFileContent() {
 			var file = Pgm(200);
-			using(var s = Open()) {
+			using(var s = ScannerTests.Open()) {
 				Assert.NotEmpty(s.Displays);
 				foreach(var d in s.Displays) {
 					Assert.False(string.IsNullOrEmpty(d.Description));
@@ -66,7 +61,7 @@ namespace MelteVia.NET.Tests {
 		[Fact]
 		public void TouchDisplayButtonIsTouchedWhileMonitoring() {
 			var file = Pgm(128);
-			using(var s = Open()) {
+			using(var s = ScannerTests.Open()) {
 				var t = s.TouchDisplay;
 				t.SetBackgroundImage(file);
 				Assert.Throws<MelteViaException>(() => t.SetBackgroundImage(file + ".missing"));

@@ -9,7 +9,7 @@ namespace MelteVia.NET.Tests {
 	public class SignatureLicenseSegmentationTests {
 		[Fact]
 		public void SignatureIsRecordedInsideTheSignRect() {
-			using(var s = ScreensDisplaysTests.Open())
+			using(var s = ScannerTests.Open())
 			using(var r = s.GetSignatureRecorder(50, 40, 400, 200, 200, 100, 2, 400, 200, 3)) {
 				var actions = new List<TouchAction>();
 				bool fine = true;
@@ -41,7 +41,7 @@ namespace MelteVia.NET.Tests {
 			File.WriteAllText(local, "  Local licence \nkey\n");
 			File.WriteAllText(own, "Scanner licence\n");
 			var manager = MelteViaApi.LocalLicenseManager;
-			using(var s = ScreensDisplaysTests.Open()) {
+			using(var s = ScannerTests.Open()) {
 				int before = manager.GetLicenses().Length;
 				manager.AddLicense(local);
 				s.LicenseManager.AddLicense(own);
@@ -60,7 +60,7 @@ namespace MelteVia.NET.Tests {
 
 		[Fact]
 		public void FourFingerScanSplitsIntoFingers() {
-			using(var s = ScreensDisplaysTests.Open()) {
+			using(var s = ScannerTests.Open()) {
 				Image image = null;
 				var got = new ManualResetEvent(false);
 				s.ScanImageAvailable += (o, e) => { image = e.Image; got.Set(); };
