@@ -474,7 +474,7 @@ TL_API bool TL_License_GetLocalLicenses(tl_list **list) { return license_list(tr
 TL_API bool TL_License_GetScannerLicenses(int scanner, tl_list **list) { return license_list(false, scanner, list); }
 TL_API bool TL_License_DeleteLocalLicense(const license *l) { return license_delete(true, 0, l); }
 TL_API bool TL_License_DeleteScannerLicense(int scanner, const license *l) { return license_delete(false, scanner, l); }
-TL_API bool TL_License_FreeLicenses(tl_list *list) { if (list) tl_list_free(list); return true; }
+TL_API bool TL_License_FreeLicenses(tl_list *list) { tl_list_free(list); return true; }
 
 /* ---- segmentation: runs of columns holding dark (< 128) pixels, one per finger ---- */
 
