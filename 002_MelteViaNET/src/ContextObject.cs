@@ -27,8 +27,9 @@ namespace MelteVia.NET {
 		public event EventHandler<CallbackFailedEventArgs> CallbackFailed;
 
 		protected void OnCallbackFailed(CallbackFailedEventArgs e) {
-			if(CallbackFailed == null) return;
-			CallbackFailed(this, e);
+			var handler = CallbackFailed;
+			if(handler == null) return;
+			handler(this, e);
 		}
 
 	}

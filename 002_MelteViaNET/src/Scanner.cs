@@ -169,23 +169,27 @@ namespace MelteVia.NET {
 		}
 
 		private void OnStartScreenAnimationFinished(AnimationFinishedEventArgs e) {
-			if(StartScreenAnimationFinished == null) return;
-			StartScreenAnimationFinished(this, e);
+			var handler = StartScreenAnimationFinished;
+			if(handler == null) return;
+			handler(this, e);
 		}
 
 		private void OnEndScreenAnimationFinished(AnimationFinishedEventArgs e) {
-			if(EndScreenAnimationFinished == null) return;
-			EndScreenAnimationFinished(this, e);
+			var handler = EndScreenAnimationFinished;
+			if(handler == null) return;
+			handler(this, e);
 		}
 
 		private void OnPreviewImageAvailable(ImageAvailableEventArgs e) {
-			if(PreviewImageAvailable == null) return;
-			PreviewImageAvailable(this, e);
+			var handler = PreviewImageAvailable;
+			if(handler == null) return;
+			handler(this, e);
 		}
 
 		private void OnScanImageAvailable(ImageAvailableEventArgs e) {
-			if(ScanImageAvailable == null) return;
-			ScanImageAvailable(this, e);
+			var handler = ScanImageAvailable;
+			if(handler == null) return;
+			handler(this, e);
 		}
 
 		static void OnStartScreenAnimationFinishedCallback(IntPtr context, bool aborted) {

@@ -68,7 +68,8 @@ namespace MelteVia.NET {
 			if(listener == null) return;
 			try {
 				var e = new SignatureImageAvailableEventArgs(Image.FromImageHandle(image), action, x, y, time);
-				if(listener.PreviewImageAvailable != null) listener.PreviewImageAvailable(listener, e);
+				var handler = listener.PreviewImageAvailable;
+				if(handler != null) handler(listener, e);
 			}
 			catch(Exception ex) {
 				listener.OnCallbackFailed(new CallbackFailedEventArgs(ex));
@@ -80,7 +81,8 @@ namespace MelteVia.NET {
 			if(listener == null) return;
 			try {
 				var e = new SignatureImageAvailableEventArgs(Image.FromImageHandle(image), TouchAction.NONE, 0, 0, 0);
-				if(listener.ScanImageAvailable != null) listener.ScanImageAvailable(listener, e);
+				var handler = listener.ScanImageAvailable;
+				if(handler != null) handler(listener, e);
 			}
 			catch(Exception ex) {
 				listener.OnCallbackFailed(new CallbackFailedEventArgs(ex));
