@@ -89,6 +89,7 @@ namespace WebApiSelfHostWin.Controllers
                 fp.FPImgString = Convert.ToBase64String(d);
                 fp.IsoTemplate = Globals.BmpToISO(bmp);
                 fp.WSQImage = Globals.CompressToWSQ(bmp, 75, 500);
+                bmp.Dispose();
                 fp.DeviceName = "livetouch";
                 return fp;
             }
