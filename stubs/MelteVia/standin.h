@@ -1,7 +1,7 @@
 /*
  * Stand-in for the LiveTouch scanner's native SDK (MelteVia.dll), built into libMelteVia.so.
  * It is not the maker's code: a plain simulated device, written from the P/Invoke declarations in
- * 002_MelteViaNET/src/MelteVia.NET.cs. This header holds what its source files share.
+ * src/MelteVia.NET/MelteVia.NET.cs. This header holds what its source files share.
  */
 #ifndef STANDIN_H
 #define STANDIN_H
@@ -14,7 +14,7 @@
 #define TL_MAX_STRING_SIZE 255
 #define TL_MAX_HANDLES 64
 
-/* The values of the C# enums in 002_MelteViaNET/src: both sides must agree. */
+/* The values of the C# enums in src/MelteVia.NET: both sides must agree. */
 enum tl_error_type { TL_NONE, TL_INVALID_ARGUMENT, TL_INVALID_HANDLE, TL_INVALID_STATE, TL_NOT_SUPPORTED, TL_IO_ERROR };
 enum tl_image_format { TL_GRAY8, TL_ARGB32 };
 enum tl_display_type { TL_MONOCHROME, TL_COLOR };
