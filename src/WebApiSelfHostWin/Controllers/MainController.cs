@@ -33,13 +33,12 @@ namespace WebApiSelfHostWin.Controllers
             // appended at the end.
             ScannerInformation.ScannerName = "";
             GreenBit G = new GreenBit();
-            DeviceInfo Devices = new DeviceInfo();
-            Devices = G.GetDevices();
+            DeviceInfo greenBitDevices = G.GetDevices();
             // When GreenBit reports an error its devices are left out, but the other vendors are
             // still listed.
-            if (string.IsNullOrEmpty(Devices.ErrMsg))
+            if (string.IsNullOrEmpty(greenBitDevices.ErrMsg))
             {
-                foreach(string dev in Devices.DevicesList)
+                foreach(string dev in greenBitDevices.DevicesList)
                 {
                     d.DevicesList.Add(dev);
                 }
@@ -75,15 +74,13 @@ namespace WebApiSelfHostWin.Controllers
             {
                 // The scan mode has to be set before the auto scan starts, because that scan uses
                 // the mode.
-                viewModel.m_Scanner.ScanMode = (MelteVia.NET.ScanMode?)ScannerInformation.GetScanMode(objToScan);
+                viewModel.m_Scanner.ScanMode = ScannerInformation.GetScanMode(objToScan);
                 viewModel.m_Scanner.ExecuteAutoScanCommand();
                 // Runs on a pool thread until ScannerInformation.Finished is true. Only then is
                 // ScannerInformation.image read.
-                int x = await Task.Run(() => wait());
-                int finish = x;
+                await Task.Run(() => wait());
                 Fingerprints fp = new Fingerprints();
-                var image = ScannerInformation.image;
-                System.Drawing.Bitmap bmp = image.ToBitmap();
+                System.Drawing.Bitmap bmp = ScannerInformation.image.ToBitmap();
                 System.Drawing.ImageConverter converter = new System.Drawing.ImageConverter();
                 byte[] d = (byte[])converter.ConvertTo(bmp, typeof(byte[]));
                 fp.FPImgString = Convert.ToBase64String(d);
@@ -112,11 +109,10 @@ namespace WebApiSelfHostWin.Controllers
         /// </summary>
         private int wait()
         {
-            int i = 1;
             while (ScannerInformation.Finished == false)
             {
             }
-            return i;
+            return 1;
         }
 
         // PUT: api/Main/5
@@ -153,15 +149,13 @@ namespace WebApiSelfHostWin.Controllers
             GreenBit g = new GreenBit();
             // Looks the name up in MainClass.DevicesList, not in the list Get returns. IndexOf
             // gives -1 when the name is absent.
-            int index = GetIndex(DevName);
-            dif = g.SelectDevice(index);
+            dif = g.SelectDevice(GetIndex(DevName));
             return dif;
         }
 
         private int GetIndex(string name)
         {
-            int i = MainClass.DevicesList.IndexOf(name);
-            return i;
+            return MainClass.DevicesList.IndexOf(name);
         }
         /// <summary>
         /// Each request gets its own controller, so every call fetches the scanner from

@@ -24,18 +24,18 @@ namespace WebApiSelfHostWin.Controllers
             {
                 Globals.StartStream = true;
                 //instantiate your ImageStream helper class
-                var i = new ImageStream();
+                var imageStream = new ImageStream();
 
                 //Create a HttpResponseMessage and set its content 
                 HttpResponseMessage result = Request.CreateResponse();
                 // PushStreamContent calls WriteToStream once the headers have gone out, and the
                 // response stays open while it writes.
-                result.Content = new PushStreamContent(i.WriteToStream);
+                result.Content = new PushStreamContent(imageStream.WriteToStream);
                 // The header is replaced without validation so the multipart type keeps its
                 // boundary parameter. That boundary must match the one WriteToStream uses, so both
                 // come from the same instance.
                 result.Content.Headers.Remove("Content-Type");
-                result.Content.Headers.TryAddWithoutValidation("Content-Type", "multipart/x-mixed-replace;boundary=" + i.Boundary);
+                result.Content.Headers.TryAddWithoutValidation("Content-Type", "multipart/x-mixed-replace;boundary=" + imageStream.Boundary);
                 return result;
             }
             else
