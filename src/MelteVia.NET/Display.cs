@@ -1,7 +1,5 @@
 using System;
 using System.Text;
-#if !CS4
-#endif
 using System.Runtime.InteropServices;
 
 namespace MelteVia.NET
@@ -35,7 +33,7 @@ namespace MelteVia.NET
 			m_Scanner = scanner;
 			m_Info = info;
 
-			var description = new StringBuilder( 256 );
+			var description = new StringBuilder( SafeNativeMethods.TL_MAX_STRING_SIZE + 1 );
 			Assert.Succeeded( SafeNativeMethods.TL_Guidance_GetDisplayPartDescription( m_Scanner.Handle, m_Info.Ident, description ) );
 			Description = description.ToString();
 		}
@@ -57,8 +55,6 @@ namespace MelteVia.NET
 				// ハンドルを保持している場合、このインスタンスはまだ使用中です。
 				if( !m_Scanner.IsDisposed )
 				{
-					var handle = m_Scanner.Handle;
-
 					// 有効な間はリスナを無効にすると認識しているため、有効かどうか確認します。
 					if( m_Listener != null )
 					{
@@ -136,7 +132,7 @@ namespace MelteVia.NET
 		public event EventHandler<DisplayImageAvailableEventArgs> ImageAvailable;
 
 		/// <summary>
-		/// このディスプレイの ImageAvaialble イベントを有効にします。(Method ID=0)
+		/// このディスプレイの ImageAvailable イベントを有効にします。(Method ID=0)
 		/// </summary>
 		/// <param name="imageWidth">スキャナが返す前に、再スケーリングするための画像の幅。</param>
 		/// <param name="imageHeight">スキャナが返す前に、再スケーリングするための画像の高さ。</param>
@@ -149,7 +145,7 @@ namespace MelteVia.NET
 		}
 
 		/// <summary>
-		/// このディスプレイの ImageAvaialble イベントを無効にします。(Method ID=1)
+		/// このディスプレイの ImageAvailable イベントを無効にします。(Method ID=1)
 		/// </summary>
 		public void DisableImageAvailableEvent()
 		{

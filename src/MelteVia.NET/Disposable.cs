@@ -52,7 +52,7 @@ namespace MelteVia.NET
 		}
 
 		/// <summary>
-		/// Dipose メソッドにより実装される処理です。
+		/// Dispose メソッドにより実装される処理です。
 		/// 継承クラスは、このメソッドをオーバーライドして、解放処理を実装します。
 		/// </summary>
 		protected virtual void Dispose( bool disposing )

@@ -29,11 +29,11 @@ namespace MelteVia.NET {
 		internal Scanner(int handle) {
 			m_Handle = handle;
 
-			StringBuilder sbName = new StringBuilder(256);
+			StringBuilder sbName = new StringBuilder(SafeNativeMethods.TL_MAX_STRING_SIZE + 1);
 			Assert.Succeeded(SafeNativeMethods.TL_Scanner_GetName(handle, sbName));
 			Name = sbName.ToString();
 
-			StringBuilder sbFirmware = new StringBuilder(256);
+			StringBuilder sbFirmware = new StringBuilder(SafeNativeMethods.TL_MAX_STRING_SIZE + 1);
 			Assert.Succeeded(SafeNativeMethods.TL_Scanner_GetFirmwareVersion(handle, sbFirmware));
 			Firmware = sbFirmware.ToString();
 
@@ -156,8 +156,7 @@ namespace MelteVia.NET {
 		}
 
 		public SignatureRecorder GetSignatureRecorder(int signRectX, int signRectY, int signRectWidth, int signRectHeight, int previewImageWidth, int previewImageHeight, int previewImagePenWidth, int scanImageWidth, int scanImageHeight, int scanImagePenWidth) {
-			var result = new SignatureRecorder(this, signRectX, signRectY, signRectWidth, signRectHeight, previewImageWidth, previewImageHeight, previewImagePenWidth, scanImageWidth, scanImageHeight, scanImagePenWidth);
-			return result;
+			return new SignatureRecorder(this, signRectX, signRectY, signRectWidth, signRectHeight, previewImageWidth, previewImageHeight, previewImagePenWidth, scanImageWidth, scanImageHeight, scanImagePenWidth);
 		}
 
 		public void ShowStartScreen(Workflow workflow) {
